@@ -62,7 +62,7 @@ namespace AppServer
             }
         }
 
-        private static string Table(string name)
+        private static string Identifier(string name)
         {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
@@ -90,7 +90,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             RequireLogin();
-            object[] rows = Run(CommandText != "" ? CommandText : "SELECT * FROM " + Table(ProviderName), Params, Count);
+            object[] rows = Run(CommandText != "" ? CommandText : "SELECT * FROM " + Identifier(ProviderName), Params, Count);
             RecsOut = rows.Length;
             return rows;
         }
@@ -103,7 +103,7 @@ namespace AppServer
             {
                 try
                 {
-                    Run("INSERT INTO " + Table(ProviderName) + " VALUES (" + string.Join(",", Array.ConvertAll(row, v => "?")) + ")", row);
+                    Run("INSERT INTO " + Identifier(ProviderName) + " VALUES (" + string.Join(",", Array.ConvertAll(row, v => "?")) + ")", row);
                 }
                 catch (DbException)
                 {
@@ -123,7 +123,7 @@ namespace AppServer
         {
             RequireLogin();
             List<object> columns = new List<object>();
-            Run("SELECT * FROM " + Table(ProviderName), null, 0, columns);
+            Run("SELECT * FROM " + Identifier(ProviderName), null, 0, columns);
             return columns.ToArray();
         }
 
@@ -131,7 +131,7 @@ namespace AppServer
         {
             RequireLogin();
             object[] columns = (object[])AS_GetParams(ProviderName, ref OwnerData);
-            object[] rows = Run("SELECT * FROM " + Table(ProviderName) + " WHERE " + Table((string)columns[0]) + " = ?", new[] { Row }, 1);
+            object[] rows = Run("SELECT * FROM " + Identifier(ProviderName) + " WHERE " + Identifier((string)columns[0]) + " = ?", new[] { Row }, 1);
             return rows.Length > 0 ? rows[0] : null;
         }
 
