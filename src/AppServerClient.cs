@@ -80,24 +80,18 @@ namespace AppServerBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
-                // One retry after reconnecting. If the retry fails, the exception leaves the catch
-                // block unwrapped, so the client sees a raw .NET exception rather than a
-                // COMException with this class's message format.
+                // Reconnects and logs in again, but does not send the delta again: the server may
+                // have applied it before the connection dropped, so the client gets the error.
                 InicializaServer();
-                object oResult;
-                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return oResult == null ? DBNull.Value : oResult;
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                // A timeout is handled the same way as a dropped connection here: reconnect, log
-                // in again, and retry once.
+                // A timeout is handled the same way as a dropped connection here.
                 InicializaServer();
-                object oResult;
-                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return oResult == null ? DBNull.Value : oResult;
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
             catch (Exception ex)
             {
@@ -546,9 +540,7 @@ namespace AppServerBridge
             {
                 object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                // The service fills pStError on a normal return. The out parameters must be
-                // assigned on every path that returns, which is why the retry branches set them
-                // again.
+                // The service fills pStError on a normal return.
                 int pResult = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 
@@ -558,28 +550,17 @@ namespace AppServerBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException Ex)
             {
-                // Reconnects, logs in again and runs the SQL once more. The statement may already
-                // have run on the server before the connection dropped, so a retry can execute it
-                // twice.
+                // Reconnects and logs in again, but does not run the SQL once more: the statement
+                // may already have run on the server before the connection dropped.
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
-                object[] pDataOut;
-                int pResult = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-
-                return pResult;
+                throw new COMException(Ex.GetType().FullName + "  " + Ex.Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException Tex)
             {
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
-                object[] pDataOut;
-                 int pResult = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
-                 pDataOUT = pDataOut;
-
-                 return pResult;
+                throw new COMException(Tex.GetType().FullName + "  " + Tex.Message);
             }
             catch (Exception Ex)
             {

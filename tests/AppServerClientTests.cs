@@ -117,6 +117,13 @@ namespace Tests
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
             Assert.Equal("PROGRAMAS,SALIDAS", client.AS_GetProviderNames());
             own.Stop();
+            own.Start();
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "CREATE TABLE UNA_VEZ (codigo)" }, out _, out _));
+            own.Stop();
+            own.Start();
+            object owner = null;
+            Assert.Throws<COMException>(() => client.AS_ApplyUpdates("SALIDAS", new object[] { new object[] { "ana", "E01", "P01" } }, 0, out _, ref owner));
+            own.Stop();
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "clave" }, out object dataOut, out string error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
