@@ -61,9 +61,11 @@ namespace AppServerBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a fresh channel and overwrites com without closing the old one. The
-            // contract requires a session, so the new channel carries none of the old login state;
-            // that is why InicializaServer logs in again.
+            // Each call aborts the old channel, releasing its session and connection, and builds a
+            // fresh one. The contract requires a session, so the new channel carries none of the
+            // old login state; that is why InicializaServer logs in again.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -574,8 +576,8 @@ namespace AppServerBridge
 
         /// <summary>
         /// A faulted channel cannot be closed cleanly and Close would throw, so it is aborted
-        /// instead. Only the current channel is released; channels replaced by earlier
-        /// Set_Appserver calls are not touched here.
+        /// instead. Only the current channel is released here; Set_Appserver aborts the channels
+        /// it replaces.
         /// </summary>
         public void Dispose()
         {
