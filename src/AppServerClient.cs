@@ -51,10 +51,9 @@ namespace AppServerBridge
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 counts as failure and surfaces the server's error text. Note
-            // that ProgramLogin itself returns 0 on a communication or timeout error, so a second
-            // drop during reconnect passes this check silently.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A login result of 1 counts as failure and surfaces the server's error text. So does
+            // a second drop during reconnect, which ProgramLogin returns as 0 with 0 in p_data_out.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
         public void Set_Appserver(string valueA, string valueB)
