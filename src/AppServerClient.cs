@@ -575,8 +575,8 @@ namespace AppServerBridge
 
         /// <summary>
         /// A faulted channel cannot be closed cleanly and Close would throw, so it is aborted
-        /// instead. Only the current channel is released here; Set_Appserver aborts the channels
-        /// it replaces.
+        /// instead; so is a channel whose connection dropped, where Close throws too. Only the
+        /// current channel is released here; Set_Appserver aborts the channels it replaces.
         /// </summary>
         public void Dispose()
         {
@@ -585,7 +585,16 @@ namespace AppServerBridge
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((IClientChannel)com).Close();
+                {
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (System.ServiceModel.CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                }
             }
         }
 

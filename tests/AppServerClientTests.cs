@@ -127,6 +127,7 @@ namespace Tests
             Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "clave" }, out object dataOut, out string error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
+            client.Dispose();
         }
     }
 }
