@@ -8,9 +8,10 @@ using (AppServerClient client = new AppServerClient())
     client.Set_Appserver(args[0], args[1]);
     object dataOut;
     string error;
-    if (client.ProgramLogin(new object[] { args[2], "" }, out dataOut, out error) != 0)
+    // A communication error also returns 0, with its text in error.
+    if (client.ProgramLogin(new object[] { args[2], "" }, out dataOut, out error) != 0 || !string.IsNullOrEmpty(error))
     {
-        Console.WriteLine("Login refused: " + error);
+        Console.WriteLine("Login failed: " + error);
         return 1;
     }
     Console.WriteLine("Logged in as " + ((object[])dataOut)[0]);
