@@ -71,11 +71,9 @@ namespace AppServerBridge
         {
             try
             {
-                object oResult;
-                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // The COM client gets DBNull rather than a null reference when the server returns
                 // nothing.
-                return oResult == null ? DBNull.Value : oResult;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -482,8 +480,7 @@ namespace AppServerBridge
             try
             {
                 object[] pDataIn = (object[])pDataIN;
-                int pDataOut = com.GenerarRMT(pDataIn);
-                return pDataOut;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.ServiceModel.FaultException ex)
             {
