@@ -114,9 +114,8 @@ namespace AppServerBridge
 
             object[] ParamDat;
 
-            // The DBNull test is redundant after the check above, but harmless. A single non-array
-            // value is wrapped so the service always gets object[].
-            if (Params is object[] && !(Params is DBNull))
+            // A single non-array value is wrapped so the service always gets object[].
+            if (Params is object[])
             {
                 ParamDat = (object[])Params;
             }
