@@ -525,11 +525,6 @@ namespace AppServerBridge
             }
         }
 
-        #endregion
-
-        #region IAppServerClient Members
-
-
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             
